@@ -5,7 +5,6 @@ using HarmonyLib;
 using RoR2;
 using RoR2.ContentManagement;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace AchievementDisabler
 {

@@ -40,6 +40,18 @@ namespace AchievementDisabler
         static readonly AccessTools.FieldRef<List<string>> Sorted = AccessTools.StaticFieldRefAccess<List<string>>(
             AccessTools.Field(typeof(AchievementListPanelController), "sortedAchievementIdentifiers"));
         static readonly MethodInfo BuildOrder = AccessTools.Method(typeof(AchievementListPanelController), "BuildAchievementListOrder");
+
+        // Builds the full order again, then takes the hidden achievements out of it, so one turned
+        // back on shows again at the next Rebuild.
+        static void Prefix()
+        {
+            try
+            {
+                BuildOrder.Invoke(null, null);
+                Sorted().RemoveAll(pred ?? (pred = Plugin.IsHidden));
+            }
+            catch (Exception e) { Plugin.Log.LogError(e); }
+        }
     }
 
     // Stops disabled achievements being selected in the logbook.
