@@ -100,7 +100,7 @@ namespace Example
             return def;
         }
 
-        static UnlockableDef Unlockable(string name) => new UnlockableDef { name = name, cachedName = name };
+        static UnlockableDef Unlockable(string name) => new UnlockableDef { cachedName = name };
 
         static CraftableDef Craftable(ScriptableObject result, params ScriptableObject[][] recipes) => new CraftableDef
         {
