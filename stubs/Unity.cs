@@ -30,7 +30,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
-        public override string name { get => gameObject.name; set => gameObject.name = value; }
+        public override string name => gameObject.name;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
