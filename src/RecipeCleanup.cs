@@ -126,7 +126,7 @@ namespace AchievementDisabler
                             if (hit) removed++; else kept_.Add(r);
                         }
                         // A craftable whose recipes were all removed is dropped too.
-                        if (kept_.Count == 0) continue;
+                        if (kept_.Count == 0 && def.recipes.Length > 0) continue;
                         // Writes into the CraftableDef asset itself.
                         def.recipes = kept_.ToArray();
                     }
