@@ -106,9 +106,8 @@ namespace AchievementDisabler
                     if ((UnityEngine.Object)def == (UnityEngine.Object)null) continue;
                     if (IsDisabled(def.pickup))
                     {
-                        // Counts every recipe of the dropped craftable, or 1 when it has no recipe
-                        // array.
-                        removed += def.recipes != null ? def.recipes.Length : 1;
+                        // Counts every recipe of the dropped craftable, or 1 when it has no recipe.
+                        removed += def.recipes != null && def.recipes.Length > 0 ? def.recipes.Length : 1;
                         Plugin.Log.LogInfo("Removed recipes for disabled " + def.pickup.name);
                         continue;
                     }
