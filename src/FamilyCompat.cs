@@ -16,11 +16,11 @@ namespace AchievementDisabler
         {
             public string Family, Card, Fallback;
 
-            public Entry(string f, string c, string fb)
+            public Entry(string family, string card, string fallback)
             {
-                Family = f;
-                Card = c;
-                Fallback = fb;
+                Family = family;
+                Card = card;
+                Fallback = fallback;
             }
         }
 
@@ -107,7 +107,7 @@ namespace AchievementDisabler
 
                     // With no model found, the card gets weight 1, standard distance, no overhead
                     // prevention and no stage requirement.
-                    DirectorCard dcnu = new DirectorCard
+                    DirectorCard newCard = new DirectorCard
                     {
                         spawnCard = card,
                         selectionWeight = model != null ? model.selectionWeight : 1,
@@ -115,7 +115,7 @@ namespace AchievementDisabler
                         preventOverhead = model != null && model.preventOverhead,
                         minimumStageCompletions = model != null ? model.minimumStageCompletions : 0,
                     };
-                    family.AddCard(idx, dcnu);
+                    family.AddCard(idx, newCard);
                 }
             }
             catch (Exception ex)

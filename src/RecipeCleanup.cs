@@ -113,7 +113,7 @@ namespace AchievementDisabler
                     }
                     if (def.recipes != null)
                     {
-                        var kept_ = new List<Recipe>(def.recipes.Length);
+                        var keptRecipes = new List<Recipe>(def.recipes.Length);
                         foreach (var r in def.recipes)
                         {
                             bool hit = false;
@@ -122,12 +122,12 @@ namespace AchievementDisabler
                                     if (ing != null && IsDisabled(ing.pickup)) { hit = true; break; }
                             // A recipe is dropped if any one ingredient is disabled. Null recipes
                             // are kept.
-                            if (hit) removed++; else kept_.Add(r);
+                            if (hit) removed++; else keptRecipes.Add(r);
                         }
                         // A craftable whose recipes were all removed is dropped too.
-                        if (kept_.Count == 0 && def.recipes.Length > 0) continue;
+                        if (keptRecipes.Count == 0 && def.recipes.Length > 0) continue;
                         // Writes into the CraftableDef asset itself.
-                        def.recipes = kept_.ToArray();
+                        def.recipes = keptRecipes.ToArray();
                     }
                     kept.Add(def);
                 }
