@@ -20,7 +20,7 @@ namespace AchievementDisabler
         {
             try
             {
-                foreach (var family in global::RoR2.Skills.SkillCatalog.allSkillFamilies)
+                foreach (var family in RoR2.Skills.SkillCatalog.allSkillFamilies)
                 {
                     if (!family || family.variants == null) continue;
                     foreach (var variant in family.variants)

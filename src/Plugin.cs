@@ -180,7 +180,7 @@ namespace AchievementDisabler
                 foreach (var skin in skins.skins)
                     if (skin && skin.unlockableDef) set.Add(skin.unlockableDef.cachedName);
             }
-            foreach (var family in global::RoR2.Skills.SkillCatalog.allSkillFamilies)
+            foreach (var family in RoR2.Skills.SkillCatalog.allSkillFamilies)
             {
                 if (!family || family.variants == null) continue;
                 foreach (var variant in family.variants)

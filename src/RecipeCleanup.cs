@@ -101,9 +101,8 @@ namespace AchievementDisabler
                 int removed = 0;
                 foreach (var def in __0)
                 {
-                    // Cast to UnityEngine.Object so Unity's null check also catches destroyed
-                    // assets.
-                    if ((UnityEngine.Object)def == (UnityEngine.Object)null) continue;
+                    // Unity's null check also catches destroyed assets.
+                    if (def == null) continue;
                     if (IsDisabled(def.pickup))
                     {
                         // Counts every recipe of the dropped craftable, or 1 when it has no recipe.
